@@ -1,3 +1,5 @@
+using System.Configuration;
+
 namespace TeltaLia
 {
     class Constants
@@ -5,8 +7,8 @@ namespace TeltaLia
         public const string AppName = "Selredex Connector";
 
         public const string RegistryBaseSubkey = @"SOFTWARE\Selredex\SelredexClient";
-        public const string ClientUpdateRequiredUri = @"https://download.connector.example/required.htm";
-        public const string ClientDownloadUri = @"https://download.connector.example/";
+        public static readonly string ClientUpdateRequiredUri = ConfigurationManager.AppSettings["ClientUpdateRequiredUri"] ?? @"https://download.connector.example/required.htm";
+        public static readonly string ClientDownloadUri = ConfigurationManager.AppSettings["ClientDownloadUri"] ?? @"https://download.connector.example/";
 
         public const string ClientGUID = "{F2CA3ACF-47A0-47C2-A3DA-10ED511A4461}";
 

@@ -16,6 +16,8 @@ using System.Security.AccessControl;
 
 using Microsoft.Win32;
 
+[assembly: log4net.Config.XmlConfigurator]
+
 namespace TeltaLia
 {
     static class TeltaLia
@@ -27,7 +29,7 @@ namespace TeltaLia
         [STAThread]
         public static void Main(string[] args)
         {
-            Run(false);
+            Run(false, args.Length > 1 && args[0] == "-guid" ? args[1] : null);
         }
 
         /// <summary>
