@@ -16,7 +16,7 @@ namespace TeltaLia.Tests
         {
             Machine machine = new Machine();
             File.Copy(Path.Combine(Machine.Built, "SelredexClient.exe"), Path.Combine(machine.App, "SelredexClient.exe"));
-            string values = machine.PathOf("reg/LocalMachine/software/selredex/selredexclient/values.xml");
+            string values = machine.RegistryFile("reg/LocalMachine", Key);
             Directory.CreateDirectory(Path.GetDirectoryName(values));
             File.WriteAllText(values, "<values><value name=\"version\" type=\"string\">" + version + "</value></values>");
             return machine;

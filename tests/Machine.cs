@@ -103,17 +103,23 @@ namespace TeltaLia.Tests
             return Path.Combine(root, relative);
         }
 
-        /// <summary>The values of a key in Mono's registry files, or null where the key is missing</summary>
+        /// <summary>The file of a key's values in Mono's registry</summary>
         /// <param name="store">reg/LocalMachine, reg/ClassesRoot or home/.mono/registry/CurrentUser</param>
+        public string RegistryFile(string store, string key)
+        {
+            return PathOf(Path.Combine(store, key.ToLowerInvariant().Replace('\\', '/'), "values.xml"));
+        }
+
+        /// <summary>The values of a key in Mono's registry, or null where the key is missing</summary>
         public string RegistryValues(string store, string key)
         {
-            string file = PathOf(Path.Combine(store, key.ToLowerInvariant().Replace('\\', '/'), "values.xml"));
+            string file = RegistryFile(store, key);
             return File.Exists(file) ? File.ReadAllText(file) : null;
         }
 
         public string SavedGuid()
         {
-            string values = RegistryValues("home/.mono/registry/CurrentUser", @"software\selredex\selredexclient");
+            string values = RegistryValues("home/.mono/registry/CurrentUser", @"SOFTWARE\Selredex\SelredexClient");
             return Regex.Match(values, "string\">([^<]+)<").Groups[1].Value;
         }
 
